@@ -1,0 +1,92 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Android.App;
+using Android.Content;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AndroidNotification
+{
+    /// <summary>
+    /// Starts the app once for all tests, as the launcher does, with its files in a folder of its
+    /// own and the server stand-in that tests/run.sh started as its server.
+    /// </summary>
+    internal static class Host
+    {
+        internal const string MyName = "Ann";
+
+        internal const string MyPhoneNumber = "5145550100";
+
+        internal static readonly string ServerAddress = Environment.GetEnvironmentVariable("SERVER_ADDRESS");
+
+        static Host()
+        {
+            SettingManager.PersonalFolder = NewFolder();
+
+            // Alarms wait an hour, so that only a test that shortens them sees them go off.
+            SettingManager.PollingInterval = 3600 * 1000;
+
+            Start("MyName=" + MyName, "MyPhoneNumber=" + MyPhoneNumber, "ServerAddress=" + ServerAddress);
+        }
+
+        internal static MainActivity App => MainActivity.CurrentInstance;
+
+        internal static NotificationManager Notifications => (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
+
+        internal static string Log => File.ReadAllText(Path.Combine(SettingManager.PersonalFolder, SettingManager.ConfigName));
+
+        internal static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+
+        /// <summary>
+        /// Starts MainActivity with NAME=VALUE extras, as the launcher does.
+        /// </summary>
+        internal static void Start(params string[] extras)
+        {
+            var intent = new Intent(Application.Context, typeof(MainActivity));
+
+            foreach (string extra in extras)
+            {
+                string[] parts = extra.Split(new[] { '=' }, 2);
+                intent.PutExtra(parts[0], parts[1]);
+            }
+
+            Application.Context.StartActivity(intent);
+        }
+
+        /// <summary>
+        /// What the host prints while the action runs.
+        /// </summary>
+        internal static string Capture(Action action)
+        {
+            TextWriter console = Console.Out;
+            var output = new StringWriter();
+            Console.SetOut(TextWriter.Synchronized(output));
+
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+
+            return output.ToString();
+        }
+
+        internal static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+
+            while (!condition() && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.True(condition());
+        }
+    }
+}
