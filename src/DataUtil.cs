@@ -16,11 +16,12 @@ namespace AndroidNotification
         }
 
         /// <summary>
-        /// Holds no character that a URL query must escape.
+        /// Now, as FormatDateTime gives it, with the space written as a URL query's "+", so that
+        /// it needs no escaping.
         /// </summary>
         public static string GetCurrentDateTime()
         {
-            return DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
+            return FormatDateTime(DateTime.Now).Replace(' ', '+');
         }
 
         /// <summary>

@@ -78,8 +78,8 @@ namespace AndroidNotification {
                         MyGroup g = new MyGroup();
 
                         // Fields are taken by position, not by name. Each object's properties must
-                        // arrive in the order name, owner name, owner phone, and any properties
-                        // after the third are ignored.
+                        // arrive in the order name, owner name, owner phone, group id, and any
+                        // properties after the fourth are ignored.
                         IEnumerable<JToken> iEnum1 = jt;
                         Int32 j = 1;
                         foreach (JToken item in iEnum1) {
@@ -91,6 +91,7 @@ namespace AndroidNotification {
                                 case 1: g.GroupName = s; break;
                                 case 2: g.OwnerName = s; break;
                                 case 3: g.OwnerPhoneNo = s; break;
+                                case 4: g.GroupId = s; break;
                             }
 
                             j++;
