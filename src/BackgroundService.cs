@@ -357,9 +357,9 @@ namespace AndroidNotification
             stackBuilder.AddParentStack(Java.Lang.Class.FromType(typeof(Notification)));
             stackBuilder.AddNextIntent(notificationIntent);
 
-            // All message notifications use request code 0 with UpdateCurrent. They therefore
-            // share one PendingIntent, whose extras are those of the most recently raised message.
-            var pendingIntent = stackBuilder.GetPendingIntent(0, PendingIntentFlags.UpdateCurrent);
+            // The request code is the message id, as the notification id is, so each message
+            // notification has its own PendingIntent and a tap opens that message.
+            var pendingIntent = stackBuilder.GetPendingIntent((int)message.MessageId, PendingIntentFlags.UpdateCurrent);
 
             string title = $"SGM: {message.GroupName}";
 

@@ -316,9 +316,9 @@ namespace AndroidNotification
 
             }
 
-            // Matching uses Contains, so any stored text that includes groupId counts as that
-            // group's entry.
-            if (!existingResult.Contains(groupId))
+            // An entry is the group's when its part before "===" is the whole groupId, so group 1
+            // never takes the entry of group 12.
+            if (!existingResult.Split(new string[] { ";;;" }, StringSplitOptions.None).Any(line => line.Trim().StartsWith(groupId + "===")))
             {
                 paramValue = string.Format("{0}==={1}", groupId, lastReadId);
 
@@ -349,7 +349,7 @@ namespace AndroidNotification
 
             foreach (string line in lines)
             {
-                if (line.Contains(groupId))
+                if (line.Trim().StartsWith(groupId + "==="))
                 {
                     string[] items = line.Trim().Split(new string[] { "===" }, StringSplitOptions.RemoveEmptyEntries);
 

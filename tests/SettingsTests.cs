@@ -5,6 +5,8 @@ namespace AndroidNotification
 {
     public class SettingsTests
     {
+        private readonly MainActivity app = Host.App;
+
         /// <summary>
         /// Runs the action on a database of its own, in a new folder.
         /// </summary>
@@ -51,20 +53,23 @@ namespace AndroidNotification
             Assert.Equal("again", SqliteManager.SelectSetting("Missing"));
         });
 
+        /// <summary>
+        /// Group 1's id is part of group 12's entry, and must not take it over.
+        /// </summary>
         [Fact]
         public void LastReadIdsAreKeptPerGroupAndNeverDecrease() => OnNewDatabase(() =>
         {
-            SqliteManager.UpdateLastReadMessageId("g1", "12");
-            SqliteManager.UpdateLastReadMessageId("g2", "40");
-            SqliteManager.UpdateLastReadMessageId("g2", "35");
-            SqliteManager.UpdateLastReadMessageId("g1", "not a number");
-            SqliteManager.UpdateLastReadMessageId("g1", "13");
+            SqliteManager.UpdateLastReadMessageId("12", "40");
+            SqliteManager.UpdateLastReadMessageId("1", "5");
+            SqliteManager.UpdateLastReadMessageId("12", "35");
+            SqliteManager.UpdateLastReadMessageId("1", "not a number");
+            SqliteManager.UpdateLastReadMessageId("1", "7");
 
             string value = DataUtil.GetLastReadMessageValue();
-            Assert.Equal("g1===13;;; g2===40", value);
-            Assert.Equal(13, DataUtil.GetLastReadMessageId(value, "g1"));
-            Assert.Equal(40, DataUtil.GetLastReadMessageId(value, "g2"));
-            Assert.Equal(0, DataUtil.GetLastReadMessageId(value, "g3"));
+            Assert.Equal("12===40;;; 1===7", value);
+            Assert.Equal(7, DataUtil.GetLastReadMessageId(value, "1"));
+            Assert.Equal(40, DataUtil.GetLastReadMessageId(value, "12"));
+            Assert.Equal(0, DataUtil.GetLastReadMessageId(value, "2"));
         });
     }
 }
