@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Android.App;
 using Android.Content;
@@ -37,6 +38,17 @@ namespace AndroidNotification
         internal static NotificationManager Notifications => (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
 
         internal static string Log => File.ReadAllText(Path.Combine(SettingManager.PersonalFolder, SettingManager.ConfigName));
+
+        /// <summary>
+        /// Adds a group owned by ownerPhoneNo, with one member, and gives its id.
+        /// </summary>
+        internal static string AddGroup(string ownerPhoneNo, string memberName, string memberPhoneNo)
+        {
+            Assert.Equal("OK", OnlineDataManager.AddGroup("Family", ownerPhoneNo));
+            string groupId = OnlineDataManager.GetGroupList(ownerPhoneNo).Cast<MyGroup>().Last().GroupId;
+            Assert.Equal("OK", OnlineDataManager.AddMember(groupId, memberName, memberPhoneNo, 1));
+            return groupId;
+        }
 
         internal static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
 

@@ -11,16 +11,9 @@ namespace AndroidNotification
         private readonly MainActivity app = Host.App;
 
         /// <summary>
-        /// Adds a group owned by the phone number, whose owner is also its first member, and gives
-        /// its id.
+        /// Adds a group whose owner, Olga, is also its first member, and gives its id.
         /// </summary>
-        private static string AddGroup(string ownerPhoneNo)
-        {
-            Assert.Equal("OK", OnlineDataManager.AddGroup("Family", ownerPhoneNo));
-            string groupId = OnlineDataManager.GetGroupList(ownerPhoneNo).Cast<MyGroup>().Last().GroupId;
-            Assert.Equal("OK", OnlineDataManager.AddMember(groupId, "Olga", ownerPhoneNo, 1));
-            return groupId;
-        }
+        private static string AddGroup(string ownerPhoneNo) => Host.AddGroup(ownerPhoneNo, "Olga", ownerPhoneNo);
 
         [Fact]
         public void GroupsAreListedRenamedAndDeleted()
@@ -105,6 +98,11 @@ namespace AndroidNotification
 
         [Fact]
         public void EmptyFieldsGiveTheirMessageWithoutARequest()
+        {
+            Assert.DoesNotContain("Accessing", Host.Capture(EmptyFieldsGiveTheirMessage));
+        }
+
+        private static void EmptyFieldsGiveTheirMessage()
         {
             Assert.Equal("The group name is required.", OnlineDataManager.AddGroup(" ", "5145550100"));
             Assert.Equal("The group owner's phone number is required.", OnlineDataManager.AddGroup("Family", ""));

@@ -18,15 +18,9 @@ namespace AndroidNotification
         private static bool Shown(long messageId) => Host.Notifications.Shown.ContainsKey((int)messageId);
 
         /// <summary>
-        /// Adds a group with Bob as a member, owned by ownerPhoneNo, and gives its id.
+        /// Adds a group with Bob as its member and gives its id.
         /// </summary>
-        private static string AddGroup(string ownerPhoneNo)
-        {
-            Assert.Equal("OK", OnlineDataManager.AddGroup("Family", ownerPhoneNo));
-            string groupId = OnlineDataManager.GetGroupList(ownerPhoneNo).Cast<MyGroup>().Last().GroupId;
-            Assert.Equal("OK", OnlineDataManager.AddMember(groupId, "Bob", Bob, 1));
-            return groupId;
-        }
+        private static string AddGroup(string ownerPhoneNo) => Host.AddGroup(ownerPhoneNo, "Bob", Bob);
 
         /// <summary>
         /// Posts Bob's messages to the group and gives their ids, oldest first.
