@@ -31,6 +31,10 @@ namespace AndroidNotification
             SettingManager.PollingInterval = 3600 * 1000;
 
             Start("MyName=" + MyName, "MyPhoneNumber=" + MyPhoneNumber, "ServerAddress=" + ServerAddress);
+
+            // A check still running while a test uses a database of its own must not take that
+            // database's seeded address, so the address is kept in memory too.
+            SettingManager.ServerAddress = ServerAddress;
         }
 
         internal static MainActivity App => MainActivity.CurrentInstance;

@@ -156,7 +156,7 @@ namespace AndroidNotification
             }
             finally
             {
-                SettingManager.ServerAddress = string.Empty;
+                SettingManager.ServerAddress = Host.ServerAddress;
                 MainActivity.FirstConnectionError = string.Empty;
             }
         }

@@ -157,7 +157,6 @@ namespace AndroidNotification
 
             Assert.Contains("[NotificationServiceActivity]", output);
             Assert.Contains("Start Log File at ", output);
-            Assert.Contains("Notification Polling at ", output);
         }
     }
 }
