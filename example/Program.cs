@@ -13,15 +13,7 @@ namespace AndroidNotification
     {
         public static void Main(string[] args)
         {
-            var intent = new Intent(Application.Context, typeof(MainActivity));
-
-            foreach (string arg in args)
-            {
-                string[] extra = arg.Split(new[] { '=' }, 2);
-                intent.PutExtra(extra[0], extra.Length > 1 ? extra[1] : string.Empty);
-            }
-
-            Application.Context.StartActivity(intent);
+            StartMainActivity(args);
 
             var notificationManager = (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
 
@@ -34,6 +26,22 @@ namespace AndroidNotification
                     notificationManager.Tap(id);
                 }
             }
+        }
+
+        /// <summary>
+        /// Starts MainActivity with NAME=VALUE extras.
+        /// </summary>
+        public static void StartMainActivity(params string[] extras)
+        {
+            var intent = new Intent(Application.Context, typeof(MainActivity));
+
+            foreach (string arg in extras)
+            {
+                string[] extra = arg.Split(new[] { '=' }, 2);
+                intent.PutExtra(extra[0], extra.Length > 1 ? extra[1] : string.Empty);
+            }
+
+            Application.Context.StartActivity(intent);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace AndroidNotification
             // Alarms wait an hour, so that only a test that shortens them sees them go off.
             SettingManager.PollingInterval = 3600 * 1000;
 
-            Start("MyName=" + MyName, "MyPhoneNumber=" + MyPhoneNumber, "ServerAddress=" + ServerAddress);
+            Program.StartMainActivity("MyName=" + MyName, "MyPhoneNumber=" + MyPhoneNumber, "ServerAddress=" + ServerAddress);
 
             // A check still running while a test uses a database of its own must not take that
             // database's seeded address, so the address is kept in memory too.
@@ -55,22 +55,6 @@ namespace AndroidNotification
         }
 
         internal static string NewFolder() => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-
-        /// <summary>
-        /// Starts MainActivity with NAME=VALUE extras, as the launcher does.
-        /// </summary>
-        internal static void Start(params string[] extras)
-        {
-            var intent = new Intent(Application.Context, typeof(MainActivity));
-
-            foreach (string extra in extras)
-            {
-                string[] parts = extra.Split(new[] { '=' }, 2);
-                intent.PutExtra(parts[0], parts[1]);
-            }
-
-            Application.Context.StartActivity(intent);
-        }
 
         /// <summary>
         /// What the host prints while the action runs.

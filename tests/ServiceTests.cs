@@ -44,7 +44,7 @@ namespace AndroidNotification
         {
             int polls = Polls;
 
-            Host.Start("MyName=Ann", "MyPhoneNumber=(514) 555-0100", "ServerAddress=" + Host.ServerAddress);
+            Program.StartMainActivity("MyName=Ann", "MyPhoneNumber=(514) 555-0100", "ServerAddress=" + Host.ServerAddress);
 
             Assert.Equal("5145550100", SqliteManager.SelectSetting("MyPhoneNumber"));
             Assert.Equal(Host.ServerAddress, SqliteManager.SelectSetting("ServerAddress"));
@@ -53,7 +53,7 @@ namespace AndroidNotification
 
             // A start without extras keeps and loads what is stored.
             SettingManager.MyName = string.Empty;
-            Host.Start();
+            Program.StartMainActivity();
             Assert.Equal("Ann", SettingManager.MyName);
             Assert.Equal("5145550100", SettingManager.MyPhoneNumber);
         }
