@@ -37,8 +37,8 @@ namespace AndroidNotification {
 
         /// <summary>
         /// Returns the groups for a phone number, or an empty list when the number is null or
-        /// empty. If all three tries fail, the list holds whatever was parsed before the last
-        /// failure.
+        /// empty. Each try starts from an empty list, so if all three tries fail, the list holds
+        /// whatever the last try parsed before it failed.
         /// </summary>
         public static List<MyBaseEntity> GetGroupList(String phoneNo) {
             List<MyBaseEntity> ls = new List<MyBaseEntity>();
@@ -54,6 +54,7 @@ namespace AndroidNotification {
             // the loop through the continue, because the loop condition is no longer met.
             for (Int32 i = 1; i <= 3; i++) {
                 try {
+                    ls.Clear();
                     Console.WriteLine("Accessing " + url);
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                     request.Method = "GET";
@@ -72,8 +73,6 @@ namespace AndroidNotification {
                     // If the reply is not a JSON array, iEnum is null and the foreach throws. That
                     // counts as a failed try and is retried like a network error.
                     IEnumerable<JToken> iEnum = jobj as IEnumerable<JToken>;
-                    // ls is not cleared between tries. Groups added before an exception on one try
-                    // stay in the list when the next try appends again.
                     foreach (JToken jt in iEnum) {
                         MyGroup g = new MyGroup();
 
@@ -649,7 +648,7 @@ namespace AndroidNotification {
 
         /// <summary>
         /// Returns the messages of one group, or an empty list for a null or empty id. Like
-        /// GetGroupList, it can keep partial results after a failed try.
+        /// GetGroupList, it can keep partial results when the last try fails.
         /// </summary>
         public static List<MyBaseEntity> GetMessages(String groupdId) {
             List<MyBaseEntity> ls = new List<MyBaseEntity>();
@@ -661,6 +660,7 @@ namespace AndroidNotification {
 
             for (Int32 i = 1; i <= 3; i++) {
                 try {
+                    ls.Clear();
                     Console.WriteLine("Accessing " + url);
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                     request.Method = "GET";
@@ -687,7 +687,7 @@ namespace AndroidNotification {
 
                             switch (j) {
                                 // A non-numeric id throws here. That aborts the whole try and is
-                                // retried, while the messages already added stay in ls.
+                                // retried from an empty ls.
                                 case 1: o.MessageId = Int64.Parse(s); break;
                                 case 2: o.ParentMessageId = Int64.Parse(s); break;
                                 case 3: o.GroupId = s; break;
@@ -747,6 +747,7 @@ namespace AndroidNotification {
 
             for (Int32 i = 1; i <= 3; i++) {
                 try {
+                    ls.Clear();
                     Console.WriteLine("Accessing " + url);
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                     request.Method = "GET";
@@ -830,6 +831,7 @@ namespace AndroidNotification {
 
             for (Int32 i = 1; i <= 3; i++) {
                 try {
+                    ls.Clear();
                     Console.WriteLine("Accessing " + url);
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                     request.Method = "GET";

@@ -50,10 +50,12 @@ namespace AndroidNotification
 
                     if (delayInMilliSeconds > 0)
                     {
-                        Thread.Sleep(delayInMilliSeconds);
+                        progressBar.PostDelayed(() => progressBar.Visibility = ViewStates.Gone, delayInMilliSeconds);
                     }
-
-                    progressBar.Visibility = ViewStates.Gone;
+                    else
+                    {
+                        progressBar.Visibility = ViewStates.Gone;
+                    }
                 }
             }
             catch
@@ -82,10 +84,12 @@ namespace AndroidNotification
 
                     if (delayInMilliSeconds > 0)
                     {
-                        Thread.Sleep(delayInMilliSeconds);
+                        progressBar.PostDelayed(() => progressBar.Visibility = ViewStates.Gone, delayInMilliSeconds);
                     }
-
-                    progressBar.Visibility = ViewStates.Gone;
+                    else
+                    {
+                        progressBar.Visibility = ViewStates.Gone;
+                    }
                 }
             }
             catch

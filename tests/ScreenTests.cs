@@ -71,6 +71,24 @@ namespace AndroidNotification
         }
 
         [Fact]
+        public void SplashMessageWithADelayReturnsAtOnceAndHidesTheBarsLater()
+        {
+            var rootView = (ViewGroup)app.RootView;
+            int children = rootView.ChildCount;
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+
+            TaskManager.ShowSplashMessage(app, "Loading", 1000);
+            TaskManager.ShowSplashMessage(app, Resource.Id.main_root, "Loading", 1000);
+
+            Assert.True(watch.ElapsedMilliseconds < 1000);
+            Assert.Equal(ViewStates.Visible, rootView.GetChildAt(children).Visibility);
+            Assert.Equal(ViewStates.Visible, rootView.GetChildAt(children + 1).Visibility);
+            System.Threading.Thread.Sleep(2000);
+            Assert.Equal(ViewStates.Gone, rootView.GetChildAt(children).Visibility);
+            Assert.Equal(ViewStates.Gone, rootView.GetChildAt(children + 1).Visibility);
+        }
+
+        [Fact]
         public void SplashMessageFallsBackToAToast()
         {
             string output = Host.Capture(() => TaskManager.ShowSplashMessage((Activity)null, Resource.Id.main_root, "Loading"));

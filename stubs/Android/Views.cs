@@ -31,6 +31,15 @@ namespace Android.Views
         internal virtual IEnumerable<string> Texts => Enumerable.Empty<string>();
 
         public virtual View FindViewById(int id) => Id == id ? this : null;
+
+        /// <summary>
+        /// Runs the action once the delay has passed, without holding up the caller.
+        /// </summary>
+        public bool PostDelayed(Action action, long delayMillis)
+        {
+            System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(delayMillis)).ContinueWith(_ => action());
+            return true;
+        }
     }
 
     public class ViewGroup : View
