@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using AndroidNotification;
 using System;
-using System.Threading;
 
 namespace AndroidNotification
 {

@@ -83,9 +83,7 @@ namespace AndroidNotification
             Assert.True(watch.ElapsedMilliseconds < 1000);
             Assert.Equal(ViewStates.Visible, rootView.GetChildAt(children).Visibility);
             Assert.Equal(ViewStates.Visible, rootView.GetChildAt(children + 1).Visibility);
-            System.Threading.Thread.Sleep(2000);
-            Assert.Equal(ViewStates.Gone, rootView.GetChildAt(children).Visibility);
-            Assert.Equal(ViewStates.Gone, rootView.GetChildAt(children + 1).Visibility);
+            Host.WaitFor(() => rootView.GetChildAt(children).Visibility == ViewStates.Gone && rootView.GetChildAt(children + 1).Visibility == ViewStates.Gone);
         }
 
         [Fact]
