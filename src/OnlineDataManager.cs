@@ -70,18 +70,17 @@ namespace AndroidNotification {
                     Console.WriteLine(String.Format("inputBuffer.Length of {0} = {1} characters read.", url, inputBuffer.Length));
 
                     Object jobj = DataUtil.JsonConvertStringToObject(inputBuffer);
-                    // If the reply is not a JSON array, iEnum is null and the foreach throws. That
-                    // counts as a failed try and is retried like a network error.
-                    IEnumerable<JToken> iEnum = jobj as IEnumerable<JToken>;
-                    foreach (JToken jt in iEnum) {
+                    // If the reply is not a JSON array, records is null and the foreach throws.
+                    // That counts as a failed try and is retried like a network error.
+                    IEnumerable<JToken> records = jobj as IEnumerable<JToken>;
+                    foreach (JToken record in records) {
                         MyGroup g = new MyGroup();
 
                         // Fields are taken by position, not by name. Each object's properties must
                         // arrive in the order name, owner name, owner phone, group id, and any
                         // properties after the fourth are ignored.
-                        IEnumerable<JToken> iEnum1 = jt;
                         Int32 j = 1;
-                        foreach (JToken item in iEnum1) {
+                        foreach (JToken item in record) {
                             // item is a property, so First is its value. A null JSON value becomes
                             // an empty string here.
                             String s = item.First.ToString();
@@ -119,14 +118,14 @@ namespace AndroidNotification {
                             // The dialog is built on MainActivity.CurrentInstance. It must be
                             // shown from that activity's UI thread, and that instance must still
                             // be alive.
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
                             // The dialog cannot be cancelled, so the user has to press Ok to
                             // dismiss it.
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -195,12 +194,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing add-group.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -260,12 +259,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing change-group-name.php. PLEASEY TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -333,12 +332,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing " + url;
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -425,12 +424,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing add-new-message.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -501,12 +500,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing add-reply-message.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -565,12 +564,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing update-member-name.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -584,10 +583,10 @@ namespace AndroidNotification {
 
         /// <summary>
         /// Returns the highest message id reported by the server. If every try fails, the starting
-        /// value v is returned unchanged.
+        /// value maxMessageId is returned unchanged.
         /// </summary>
         public static Int64 GetMaxMessageId() {
-            Int64 v = 14;
+            Int64 maxMessageId = 14;
 
             String sa = GetServerAddress();
             String url = "https://" + sa + "/wp/wp-content/plugins/get-last-message-id.php";
@@ -611,11 +610,11 @@ namespace AndroidNotification {
                     // variable.
                     String s = inputBuffer.Trim();
 
-                    // A reply that is not a number keeps the previous v and still counts as a
-                    // successful try, so no retry happens. Only network or read errors trigger a
-                    // retry.
+                    // A reply that is not a number keeps the previous maxMessageId and still counts
+                    // as a successful try, so no retry happens. Only network or read errors trigger
+                    // a retry.
                     try {
-                        v = Int64.Parse(s);
+                        maxMessageId = Int64.Parse(s);
                     }
                     catch { }
                 }
@@ -629,12 +628,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing get-last-message-id.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -643,20 +642,20 @@ namespace AndroidNotification {
                 break;
             }
 
-            return v;
+            return maxMessageId;
         }
 
         /// <summary>
         /// Returns the messages of one group, or an empty list for a null or empty id. Like
         /// GetGroupList, it can keep partial results when the last try fails.
         /// </summary>
-        public static List<MyBaseEntity> GetMessages(String groupdId) {
+        public static List<MyBaseEntity> GetMessages(String groupId) {
             List<MyBaseEntity> ls = new List<MyBaseEntity>();
-            if (String.IsNullOrEmpty(groupdId))
+            if (String.IsNullOrEmpty(groupId))
                 return ls;
 
             String sa = GetServerAddress();
-            String url = "https://" + sa + "/wp/wp-content/plugins/get-messages.php?groupId=" + Uri.EscapeDataString(groupdId);
+            String url = "https://" + sa + "/wp/wp-content/plugins/get-messages.php?groupId=" + Uri.EscapeDataString(groupId);
 
             for (Int32 i = 1; i <= 3; i++) {
                 try {
@@ -673,13 +672,12 @@ namespace AndroidNotification {
                     Console.WriteLine(String.Format("inputBuffer.Length of {0} = {1} characters read.", url, inputBuffer.Length));
 
                     Object jobj = DataUtil.JsonConvertStringToObject(inputBuffer);
-                    IEnumerable<JToken> iEnum = jobj as IEnumerable<JToken>;
-                    foreach (JToken jt in iEnum) {
+                    IEnumerable<JToken> records = jobj as IEnumerable<JToken>;
+                    foreach (JToken record in records) {
                         MyMessage o = new MyMessage();
 
-                        IEnumerable<JToken> iEnum1 = jt;
                         Int32 j = 1;
-                        foreach (JToken item in iEnum1) {
+                        foreach (JToken item in record) {
                             // Properties are read by position: id, parent id, group id, group
                             // name, owner name, owner phone, content, time, member id, member
                             // name. A reordered reply fills the wrong fields.
@@ -716,12 +714,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing get-messages.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -737,13 +735,13 @@ namespace AndroidNotification {
         /// Same parsing as GetMessages, but reads from the notification endpoint. The two must stay
         /// in step if the field order ever changes.
         /// </summary>
-        public static List<MyBaseEntity> GetMessagesNotification(String groupdId) {
+        public static List<MyBaseEntity> GetMessagesNotification(String groupId) {
             List<MyBaseEntity> ls = new List<MyBaseEntity>();
-            if (String.IsNullOrEmpty(groupdId))
+            if (String.IsNullOrEmpty(groupId))
                 return ls;
 
             String sa = GetServerAddress();
-            String url = "https://" + sa + "/wp/wp-content/plugins/get-messages-notification.php?groupId=" + Uri.EscapeDataString(groupdId);
+            String url = "https://" + sa + "/wp/wp-content/plugins/get-messages-notification.php?groupId=" + Uri.EscapeDataString(groupId);
 
             for (Int32 i = 1; i <= 3; i++) {
                 try {
@@ -760,13 +758,12 @@ namespace AndroidNotification {
                     Console.WriteLine(String.Format("inputBuffer.Length of {0} = {1} characters read.", url, inputBuffer.Length));
 
                     Object jobj = DataUtil.JsonConvertStringToObject(inputBuffer);
-                    IEnumerable<JToken> iEnum = jobj as IEnumerable<JToken>;
-                    foreach (JToken jt in iEnum) {
+                    IEnumerable<JToken> records = jobj as IEnumerable<JToken>;
+                    foreach (JToken record in records) {
                         MyMessage o = new MyMessage();
 
-                        IEnumerable<JToken> iEnum1 = jt;
                         Int32 j = 1;
-                        foreach (JToken item in iEnum1) {
+                        foreach (JToken item in record) {
                             // Positions 1 and 2 must be integers, or the try fails as it does in
                             // GetMessages.
                             String s = item.First.ToString();
@@ -800,12 +797,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing get-messages-notification.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -844,13 +841,12 @@ namespace AndroidNotification {
                     Console.WriteLine(String.Format("inputBuffer.Length of {0} = {1} characters read.", url, inputBuffer.Length));
 
                     Object jobj = DataUtil.JsonConvertStringToObject(inputBuffer);
-                    IEnumerable<JToken> iEnum = jobj as IEnumerable<JToken>;
-                    foreach (JToken jt in iEnum) {
+                    IEnumerable<JToken> records = jobj as IEnumerable<JToken>;
+                    foreach (JToken record in records) {
                         MyMember m = new MyMember();
 
-                        IEnumerable<JToken> iEnum1 = jt;
                         Int32 j = 1;
-                        foreach (JToken item in iEnum1) {
+                        foreach (JToken item in record) {
                             String s = item.First.ToString();
 
                             switch (j) {
@@ -882,12 +878,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing get-members.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -942,12 +938,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing get-member-name.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -1002,12 +998,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing delete-group.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -1066,12 +1062,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing delete-group-member.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
@@ -1125,12 +1121,12 @@ namespace AndroidNotification {
                             String s = "'" + ex.Message + "' when accessing delete-message.php. PLEASE TRY AGAIN.";
                             MainActivity.FirstConnectionError = s;
 
-                            Android.App.AlertDialog.Builder v2 = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
-                            v2.SetTitle("Information");
-                            v2.SetMessage(s);
-                            v2.SetPositiveButton("Ok", (sender, args) => { });
-                            v2.SetCancelable(false);
-                            v2.Show();
+                            Android.App.AlertDialog.Builder dialog = new Android.App.AlertDialog.Builder(MainActivity.CurrentInstance);
+                            dialog.SetTitle("Information");
+                            dialog.SetMessage(s);
+                            dialog.SetPositiveButton("Ok", (sender, args) => { });
+                            dialog.SetCancelable(false);
+                            dialog.Show();
                         }
                     }
                     continue;
