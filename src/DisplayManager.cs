@@ -15,7 +15,7 @@ namespace AndroidNotification
 
         #region Internal properties
 
-        const double PreferedDimensionInInch = 0.045;
+        const double PreferredDimensionInInch = 0.045;
 
         internal int MinAvailableHeightWithKeyboard { get; set; }
         internal int MaxAvailableHeightWithKeyboard { get; set; }
@@ -63,7 +63,7 @@ namespace AndroidNotification
         /// corner. If either fixed size is -1, the size comes from the measured text.
         /// </summary>
         public Bitmap GetBitmapForText(string text,
-            float scale, Color color, bool bold = false, int fixedWidth = -1, int fixedHight = -1, float shiftX = 0, float shiftY = 0,
+            float scale, Color color, bool bold = false, int fixedWidth = -1, int fixedHeight = -1, float shiftX = 0, float shiftY = 0,
             Bitmap bitmapUpperRight = null)
         {
             using (var paint = new Paint())
@@ -75,7 +75,7 @@ namespace AndroidNotification
                 int w, h, y;
 
                 // calc best w and h for sharp display
-                if ((fixedWidth == -1) || (fixedHight == -1))
+                if ((fixedWidth == -1) || (fixedHeight == -1))
                 {
                     using (var bounds = new Rect())
                     {
@@ -91,9 +91,9 @@ namespace AndroidNotification
                 else
                 {
                     w = (int)Math.Ceiling(fixedWidth + shiftX);
-                    h = (int)Math.Ceiling(fixedHight + shiftY);
+                    h = (int)Math.Ceiling(fixedHeight + shiftY);
                     // With fixed sizes, the baseline is the bottom edge.
-                    y = (int)Math.Ceiling(fixedHight + shiftY);
+                    y = (int)Math.Ceiling(fixedHeight + shiftY);
                 }
 
                 var bitmap = Bitmap.CreateBitmap(w, h, Bitmap.Config.Argb8888);
@@ -172,9 +172,9 @@ namespace AndroidNotification
             MainActivity.CurrentInstance.WindowManager.DefaultDisplay.GetMetrics(displaymetrics);
 
             // get Physical screen resolutions
-            GetDeviceSizeInPixels(out int w, out int y);
+            GetDeviceSizeInPixels(out int w, out int h);
             PhysicalScreenWidthPixel = w;
-            PhysicalScreenHeightPixel = y;
+            PhysicalScreenHeightPixel = h;
 
             DensityDpi = (int)displaymetrics.DensityDpi;
 

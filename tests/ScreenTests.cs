@@ -37,7 +37,7 @@ namespace AndroidNotification
             Assert.Equal(80, withImage.Width);
             Assert.Equal(40, withImage.Height);
 
-            Bitmap fixedSize = displayManager.GetBitmapForText("Hello", 20, Color.Transparent, fixedWidth: 100, fixedHight: 40, shiftX: 2.5f, shiftY: 1);
+            Bitmap fixedSize = displayManager.GetBitmapForText("Hello", 20, Color.Transparent, fixedWidth: 100, fixedHeight: 40, shiftX: 2.5f, shiftY: 1);
             Assert.Equal(103, fixedSize.Width);
             Assert.Equal(41, fixedSize.Height);
         }
