@@ -4,7 +4,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using AndroidNotification;
 using System;
 
 namespace AndroidNotification
@@ -37,13 +36,13 @@ namespace AndroidNotification
             {
                 var progressBar = new ProgressBar(activity, null, Resource.Attribute.progressBarStyle);
 
-                var params1 = new ViewGroup.LayoutParams(300, 80);
+                var layoutParams = new ViewGroup.LayoutParams(300, 80);
 
-                ViewGroup _rootView = activity.FindViewById(layoutId) as ViewGroup;
+                ViewGroup viewGroup = activity.FindViewById(layoutId) as ViewGroup;
 
-                if (_rootView != null)
+                if (viewGroup != null)
                 {
-                    _rootView.AddView(progressBar, params1);
+                    viewGroup.AddView(progressBar, layoutParams);
 
                     progressBar.Visibility = ViewStates.Visible;
 
@@ -73,11 +72,11 @@ namespace AndroidNotification
                 {
                     var progressBar = new ProgressBar(rootView.Context, null, Resource.Attribute.progressBarStyle);
 
-                    var params1 = new ViewGroup.LayoutParams(300, 80);
+                    var layoutParams = new ViewGroup.LayoutParams(300, 80);
 
-                    ViewGroup _rootView = rootView as ViewGroup;
+                    ViewGroup viewGroup = rootView as ViewGroup;
 
-                    _rootView.AddView(progressBar, params1);
+                    viewGroup.AddView(progressBar, layoutParams);
 
                     progressBar.Visibility = ViewStates.Visible;
 
