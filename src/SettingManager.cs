@@ -114,10 +114,10 @@ namespace AndroidNotification
         public static double TimerPeriodInSeconds = 0;
 
         /// <summary>
-        /// Static initializers run in textual order. Seconds must stay above PollingInterval, or it
-        /// would still be 0 when PollingInterval is computed.
+        /// Static initializers run in textual order. MillisecondsPerSecond must stay above
+        /// PollingInterval, or it would still be 0 when PollingInterval is computed.
         /// </summary>
-        private static int Seconds = 1000;
+        private static int MillisecondsPerSecond = 1000;
 
         public static int PollingIntervalInSeconds = 5;
 
@@ -125,7 +125,7 @@ namespace AndroidNotification
         /// Computed once at type load: 5 * 1000 = 5000 ms. Changing PollingIntervalInSeconds
         /// afterwards does not update this value.
         /// </summary>
-        public static int PollingInterval = PollingIntervalInSeconds * Seconds;
+        public static int PollingInterval = PollingIntervalInSeconds * MillisecondsPerSecond;
 
         public SettingManager()
         {
