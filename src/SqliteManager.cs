@@ -104,7 +104,7 @@ namespace AndroidNotification
 
             using (var command = connection.CreateCommand())
             {
-                command.CommandText = string.Format("SELECT last_insert_rowid();");
+                command.CommandText = "SELECT last_insert_rowid();";
 
                 try
                 {
@@ -118,10 +118,8 @@ namespace AndroidNotification
                         reader.Close();
                     }
                 }
-                catch (Exception ex)
+                catch
                 {
-                    string message = ex.Message;
-
                     result = 0;
                 }
             }
@@ -140,7 +138,7 @@ namespace AndroidNotification
 
             using (var command = connection.CreateCommand())
             {
-                command.CommandText = string.Format("SELECT COUNT(*) FROM TB_SETTING;");
+                command.CommandText = "SELECT COUNT(*) FROM TB_SETTING;";
 
                 try
                 {
@@ -151,10 +149,8 @@ namespace AndroidNotification
                         reader.Close();
                     }
                 }
-                catch (Exception ex)
+                catch
                 {
-                    string message = ex.Message;
-
                     result = false;
                 }
             }
@@ -223,9 +219,8 @@ namespace AndroidNotification
                         reader.Close();
                     }
                 }
-                catch (Exception ex)
+                catch
                 {
-                    string message = ex.Message;
                 }
             }
 
